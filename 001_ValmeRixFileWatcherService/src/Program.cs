@@ -1,0 +1,22 @@
+using System.Globalization;
+using System.ServiceProcess;
+using System.Threading;
+
+namespace ValmeRix.FileWatcherService
+{
+    static class Program
+    {
+        static void Main()
+        {
+            // Forces English UI culture so exception and log messages stay in one language
+            // whatever the machine locale.
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+            ServiceBase[] ServicesToRun;
+            ServicesToRun = new ServiceBase[] 
+			{ 
+				new ValmeRix.FileWatcherService.WatcherService() 
+			};
+            System.ServiceProcess.ServiceBase.Run(ServicesToRun);
+        }
+    }
+}
