@@ -60,21 +60,31 @@ namespace ValmeRix.FileWatcherService.Tests
         {
             using (var run = new ServiceRun(3, INBOX))
             {
+                File.WriteAllText("Inbox/released.txt", "x");
+                File.WriteAllText("Inbox/held.txt", "x");
                 run.Start();
-                var created = Stopwatch.StartNew();
-                using (File.Open("Inbox/released.txt", FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None))
-                {
-                    Thread.Sleep(1000);
-                    Assert.Empty(run.Lines);
-                }
-                Assert.True(run.WaitFor("OnFileCreated", "Inbox", "Inbox/released.txt", "released.txt"));
-                Assert.InRange(created.Elapsed.TotalSeconds, 1, 2.5);
+                Assert.True(run.WaitFor("OnFileFoundAtStartup", "Inbox", "Inbox/released.txt", "released.txt"));
+                Assert.True(run.WaitFor("OnFileFoundAtStartup", "Inbox", "Inbox/held.txt", "held.txt"));
 
-                using (File.Open("Inbox/held.txt", FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None))
+                // Changed while held open, so the lock is in place before the event.
+                var changed = Stopwatch.StartNew();
+                using (var file = File.Open("Inbox/released.txt", FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                 {
-                    created.Restart();
-                    Assert.True(run.WaitFor("OnFileCreated", "Inbox", "Inbox/held.txt", "held.txt"));
-                    Assert.InRange(created.Elapsed.TotalSeconds, 2.9, 5);
+                    file.WriteByte(1);
+                    file.Flush();
+                    Thread.Sleep(1000);
+                    Assert.DoesNotContain(run.Lines, line => line.StartsWith("OnFileChanged"));
+                }
+                Assert.True(run.WaitFor("OnFileChanged", "Inbox", "Inbox/released.txt", "released.txt"));
+                Assert.InRange(changed.Elapsed.TotalSeconds, 1, 2.5);
+
+                using (var file = File.Open("Inbox/held.txt", FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    changed.Restart();
+                    file.WriteByte(1);
+                    file.Flush();
+                    Assert.True(run.WaitFor("OnFileChanged", "Inbox", "Inbox/held.txt", "held.txt"));
+                    Assert.InRange(changed.Elapsed.TotalSeconds, 2.9, 5);
                 }
             }
         }
