@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
@@ -19,7 +20,7 @@ namespace ValmeRix.FileWatcherService
         /// Maps each live watcher to its profile so event handlers can find the profile from the
         /// sender; events from watchers not in this map are ignored.
         /// </summary>
-        private Dictionary<FileSystemWatcher, ValmeRix.FileWatcherInterfaces.WatcherProfile> _Watchers;
+        private ConcurrentDictionary<FileSystemWatcher, ValmeRix.FileWatcherInterfaces.WatcherProfile> _Watchers;
 
         public WatcherService()
         {
@@ -95,13 +96,14 @@ namespace ValmeRix.FileWatcherService
                 watcher.Deleted -= new FileSystemEventHandler(this.File_DeletedCreatedOrChanged);
                 watcher.Changed -= new FileSystemEventHandler(this.File_DeletedCreatedOrChanged);
                 watcher.Created -= new FileSystemEventHandler(this.File_DeletedCreatedOrChanged);
+                watcher.Dispose();
             }
         }
 
         private void SetupFileWatchers()
         {
             if (this._Watchers == null)
-                this._Watchers = new Dictionary<FileSystemWatcher, ValmeRix.FileWatcherInterfaces.WatcherProfile>();
+                this._Watchers = new ConcurrentDictionary<FileSystemWatcher, ValmeRix.FileWatcherInterfaces.WatcherProfile>();
             else
                 this._Watchers.Clear();
 
@@ -115,15 +117,16 @@ namespace ValmeRix.FileWatcherService
 
                 watcher.Filter = profile.FileNameMask;
                 watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.LastAccess;
-                // Raising starts before handlers are attached, so events in that short gap are
-                // lost.
-                watcher.EnableRaisingEvents = true;
                 watcher.IncludeSubdirectories = profile.IncludeSubfolders;
 
                 watcher.Created += new FileSystemEventHandler(this.File_DeletedCreatedOrChanged);
                 watcher.Changed += new FileSystemEventHandler(this.File_DeletedCreatedOrChanged);
                 watcher.Deleted += new FileSystemEventHandler(this.File_DeletedCreatedOrChanged);
                 watcher.Renamed += new RenamedEventHandler(this.File_Renamed);
+
+                // Mapped and hooked before raising starts, so no early event is lost or skipped.
+                this._Watchers.TryAdd(watcher, profile);
+                watcher.EnableRaisingEvents = true;
 
                 //Find any existing files in the folder;
                 var worker = new System.ComponentModel.BackgroundWorker();
@@ -135,11 +138,13 @@ namespace ValmeRix.FileWatcherService
                     if (WatcherProfile != null)
                         this.CheckForFiles(WatcherProfile.PathToWatch, WatcherProfile);
                 });
+                // A failed scan goes through the policy like every other handler.
+                worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler((sender, e) =>
+                {
+                    if (e.Error != null && ExceptionPolicy.HandleException(e.Error, WatcherService.EX_POLICY))
+                        throw e.Error;
+                });
                 worker.RunWorkerAsync(profile);
-
-                // Added after raising starts, so an early event can see no map entry and be
-                // skipped.
-                this._Watchers.Add(watcher, profile);
             }
         }
 
