@@ -11,8 +11,8 @@ namespace ValmeRix.FileWatcherService
     {
         private const string SOURCE = "ValmeRix File Watcher Service";
         private IContainer components;
-        private System.ServiceProcess.ServiceInstaller Service;
-        private ServiceProcessInstaller Process;
+        private System.ServiceProcess.ServiceInstaller serviceInstaller;
+        private ServiceProcessInstaller serviceProcessInstaller;
 
         protected override void Dispose(bool disposing)
         {
@@ -25,25 +25,25 @@ namespace ValmeRix.FileWatcherService
 
         private void InitializeComponent()
         {
-            this.Service = new System.ServiceProcess.ServiceInstaller();
-            this.Process = new ServiceProcessInstaller();
+            this.serviceInstaller = new System.ServiceProcess.ServiceInstaller();
+            this.serviceProcessInstaller = new ServiceProcessInstaller();
             // 
-            // Service
+            // serviceInstaller
             // 
-            this.Service.Description = SOURCE;
-            this.Service.DisplayName = SOURCE;
-            this.Service.ServiceName = SOURCE;
-            this.Service.StartType = ServiceStartMode.Automatic;
+            this.serviceInstaller.Description = SOURCE;
+            this.serviceInstaller.DisplayName = SOURCE;
+            this.serviceInstaller.ServiceName = SOURCE;
+            this.serviceInstaller.StartType = ServiceStartMode.Automatic;
             // 
-            // Process
+            // serviceProcessInstaller
             // 
-            this.Process.Account = ServiceAccount.LocalSystem;
-            this.Process.Password = null;
-            this.Process.Username = null;
+            this.serviceProcessInstaller.Account = ServiceAccount.LocalSystem;
+            this.serviceProcessInstaller.Password = null;
+            this.serviceProcessInstaller.Username = null;
             // 
             // ServiceInstaller
             // 
-            this.Installers.AddRange(new System.Configuration.Install.Installer[] { this.Service, this.Process });
+            this.Installers.AddRange(new System.Configuration.Install.Installer[] { this.serviceInstaller, this.serviceProcessInstaller });
         }
 
         public ServiceInstaller()

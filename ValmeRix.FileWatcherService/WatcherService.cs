@@ -134,9 +134,9 @@ namespace ValmeRix.FileWatcherService
                 // overlap live events, so a file may be reported both as found and as created.
                 worker.DoWork += new System.ComponentModel.DoWorkEventHandler((sender, e) =>
                 {
-                    var WatcherProfile = e.Argument as ValmeRix.FileWatcherInterfaces.WatcherProfile;
-                    if (WatcherProfile != null)
-                        this.CheckForFiles(WatcherProfile.PathToWatch, WatcherProfile);
+                    var watcherProfile = e.Argument as ValmeRix.FileWatcherInterfaces.WatcherProfile;
+                    if (watcherProfile != null)
+                        this.CheckForFiles(watcherProfile.PathToWatch, watcherProfile);
                 });
                 // A failed scan goes through the policy like every other handler.
                 worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler((sender, e) =>
