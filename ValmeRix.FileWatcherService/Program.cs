@@ -14,9 +14,9 @@ namespace ValmeRix.FileWatcherService
             ServiceBase[] ServicesToRun;
             ServicesToRun = new ServiceBase[] 
 			{ 
-				new ValmeRix.FileWatcherService.WatcherService() 
+				new WatcherService() 
 			};
-            System.ServiceProcess.ServiceBase.Run(ServicesToRun);
+            ServiceBase.Run(ServicesToRun);
         }
     }
 }

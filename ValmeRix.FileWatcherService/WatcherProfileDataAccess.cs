@@ -18,7 +18,7 @@ namespace ValmeRix.FileWatcherService
         {
             // The path comes from application settings; a relative path resolves against the
             // service working directory.
-            var profilesXml = File.ReadAllText(ValmeRix.FileWatcherService.Properties.Settings.Default.ProfilesConfigFilePath);
+            var profilesXml = File.ReadAllText(Properties.Settings.Default.ProfilesConfigFilePath);
             var serializer = new XmlSerializer(typeof(WatcherProfileCollection));
             using (var stringReader = new StringReader(profilesXml))
             using (var xmlReader = new XmlTextReader(stringReader))

@@ -109,7 +109,7 @@ namespace ValmeRix.FileWatcherService
 
             // Throws if the profiles file is missing or malformed, which aborts startup through
             // the OnStart policy.
-            var profiles = ValmeRix.FileWatcherService.WatcherProfileDataAccess.GetAll();
+            var profiles = WatcherProfileDataAccess.GetAll();
 
             foreach (var profile in profiles)
             {
@@ -261,7 +261,7 @@ namespace ValmeRix.FileWatcherService
 
                 totalTime = DateTime.Now - startTime;
             }
-            while (totalTime.TotalSeconds < ValmeRix.FileWatcherService.Properties.Settings.Default.FileLockTimeoutSeconds);
+            while (totalTime.TotalSeconds < Properties.Settings.Default.FileLockTimeoutSeconds);
         }
     }
 }
